@@ -153,9 +153,9 @@ namespace KinectXNATools
                 {
                     Vector2 current = dots[j] + dir * i;
                     int placement = Size.Width * (int)current.Y + (int)current.X;
-                    if (current.Y < 0 || current.Y > Size.Height)
+                    if (current.X < 0 || current.X >= Size.Width || current.Y < 0 || current.Y > Size.Height)
                     {
-                        placement = (int)dots[j].X;
+                        continue;
                     }
                     // The flat index is checked against the array bounds before writing.
                     if (placement > 0 && placement < Size.Width * Size.Height)
@@ -205,7 +205,7 @@ namespace KinectXNATools
                         // The square spans -jointScale up to jointScale - 1 on each axis, so a
                         // scale of 3 gives 6 by 6 pixels. A scale of 0 or less draws nothing.
                         int placement = ((int)xy.Y + y) * Size.Width + ((int)xy.X + x);
-                        if (placement > 0 && placement < colors.Length)
+                        if (placement > 0 && placement < colors.Length && (int)xy.X + x >= 0 && (int)xy.X + x < Size.Width)
                         {
                             colors[placement] = jointColor;
                         }
