@@ -177,9 +177,7 @@ namespace KinectXNATools
             // pixels.
             KinectSkelletonRuntime.SkeletonEngine.SkeletonToDepthImage(skeletonJointPosition, out x, out y);
             //Resize them (got to be after the mapping!)
-            VectorXY screenpos = new VectorXY() { X = (int)(x * ImageSize.Width), Y = (int)(y * ImageSize.Height) };
-
-            return screenpos;
+            return new VectorXY() { X = (int)(x * ImageSize.Width), Y = (int)(y * ImageSize.Height) };
         }
 
         private static Color[] paintJoints(Runtime KinectSkelletonRuntime, SkeletonData skell, Color[] colors, int jointScale, Rectangle Size, Color jointColor)
