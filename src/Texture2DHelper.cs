@@ -189,7 +189,8 @@ namespace KinectXNATools
             foreach(Joint joint in skell.Joints)
             {
                 // cache follows the enumeration order of skell.Joints, one slot per joint.
-                KinectSkelletonRuntime.SkeletonEngine.SkeletonToDepthImage(joint.Position, out cache[j].X, out cache[j].Y);            cache[j].X *= Size.Width;
+                KinectSkelletonRuntime.SkeletonEngine.SkeletonToDepthImage(joint.Position, out cache[j].X, out cache[j].Y);
+                cache[j].X *= Size.Width;
                 cache[j].Y *= Size.Height;
                 j++;
             }
